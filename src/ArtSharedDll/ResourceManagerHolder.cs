@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace ArtSharedDll
+{
+    public class ResourceManagerHolder
+    {
+        public static EffectResourceManagerBase Instance;
+    }
+}
