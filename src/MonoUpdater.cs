@@ -6,6 +6,17 @@ public class MonoUpdater : MonoBehaviour, ArtSharedDll.EffectResourceManagerBase
 	public ArtSharedDll.AvatarAppearance mTargetApp;
 	public ArtSharedDll.AvatarAppearanceData mTargetAppData;
 	
+	private void Awake()
+	{
+		ArtSharedDll.ResourceManagerHolder.Instance = this;
+	}
+
+	private void Start()
+	{
+		mTargetAppData.Deserialize();
+		mTargetApp.Init(mTargetAppData, false, null);
+	}
+
 	public void Update()
 	{
 		mTargetApp.UpdateAvatar(Time.deltaTime, true);

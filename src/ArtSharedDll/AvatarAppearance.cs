@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using System.Collections.Generic;
-using GameResource;
 using UnityExtension;
 
 namespace ArtSharedDll
@@ -368,7 +367,7 @@ namespace ArtSharedDll
             {
                 GameObject go = new GameObject();
                 go.name = sIntermediateNodeName;
-                GameHelper.AttachObjectAtOrigin(bone, go.transform);
+                go.transform.SetParentAndClearLocal(bone, true);
                 // get the other bone
                 string tfName = "";
                 if (isLeft) tfName = bone.name.Replace(" L ", " R ");

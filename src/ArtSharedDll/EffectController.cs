@@ -3,29 +3,6 @@ using UnityEngine;
 
 namespace ArtSharedDll
 {
-	public interface EffectControllerBase
-	{
-		void Play ( );
-
-		//tempo pause & resume
-		void Pause ( );
-
-		void Resume ( );
-		
-		//after play: true if complete
-		bool Update ( float dt );
-
-		//do clean up
-		void Stop ( );
-
-		//for scale change
-		void SetScale(int i);
-        float GetScale();
-
-        //判断是否是stopped
-        bool IsStopped();
-    }
-
     //this controller will manage a group of controllers and the 
     //update and pause should affect all sub controllers
     //also destroy all sub controllers should call dispose function
