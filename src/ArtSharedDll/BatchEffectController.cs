@@ -115,7 +115,6 @@ namespace ArtSharedDll
             //已经播放完了。
             if (Terminal)
             {
-                ControllerDic.Remove(mParent);
                 return true;
             }
             //第一阶段，播放放大

@@ -24,6 +24,7 @@ namespace ArtSharedDll
             if (mBuffs.ContainsKey(buffInstId))
             {
                 LogWrapper.LogError(string.Format("buff inst {0} already added", buffInstId));
+                buff.Dispose();
                 return;
             }
             mBuffs.Add(buffInstId, buff);

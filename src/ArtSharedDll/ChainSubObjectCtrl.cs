@@ -305,10 +305,11 @@ namespace ArtSharedDll
         {
             List<AvatarAppearance> hittedTargets = null;
             ures = UpdateResult.Continue;
-            bool anyTimelineActive = true;
+            bool anyTimelineActive = false;
             for (int i = 0; i <= mCurTargetIdx; ++i)
             {
                 var data = mHitTargetList[i];
+                if (data.state != HitTargetData.State.Dead) anyTimelineActive = true;
                 switch (data.state)
                 {
                     case HitTargetData.State.Init:
@@ -336,7 +337,6 @@ namespace ArtSharedDll
                         break;
                     case HitTargetData.State.Dead:
                     default:
-                        anyTimelineActive = false;
                         break;
                 }
             }
