@@ -61,11 +61,6 @@ namespace UnityEngine
 
         public void AddClip(AnimationClip clip, string newName)
         {
-            if (clip == null)
-            {
-                Debug.LogError("Animation.AddClip: the clip is null");
-                return;
-            }
             mStates.Remove(this[newName]);
             mStates.Add(new AnimationState(clip, newName));
         }

@@ -15,14 +15,13 @@ namespace UnityEngine
     }
 
     // Resumed by frames: after `yield return null` the next frame, after a WaitForSeconds once that much
-    // frame time has passed, after a Coroutine once it has ended.
+    // frame time has passed.
     public sealed class Coroutine
     {
         private readonly MonoBehaviour mOwner;
         private readonly IEnumerator mRoutine;
         private int mYieldFrame;
         private double mResumeTime;
-        private Coroutine mWaitFor;
         internal bool mDone;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine) => (mOwner, mRoutine) = (owner, routine);
@@ -32,7 +31,7 @@ namespace UnityEngine
         {
             if (mOwner == null || !mOwner.gameObject.activeInHierarchy)
                 mDone = true;
-            else if (!mDone && EngineHost.sFrame > mYieldFrame && EngineHost.sTime >= mResumeTime - 1e-6 && (mWaitFor == null || mWaitFor.mDone))
+            else if (!mDone && EngineHost.sFrame > mYieldFrame && EngineHost.sTime >= mResumeTime - 1e-6)
                 Step();
         }
 
@@ -45,7 +44,6 @@ namespace UnityEngine
                 object y = mRoutine.Current;
                 mYieldFrame = EngineHost.sFrame;
                 mResumeTime = y is WaitForSeconds w ? EngineHost.sTime + w.mSeconds : 0.0;
-                mWaitFor = y as Coroutine;
             }
         }
     }
@@ -74,8 +72,7 @@ namespace UnityEngine
                 {
                     CallAwake(mb);
                     mb.mStarted = true;
-                    if (Call(mb, 1) is IEnumerator routine)
-                        mb.StartCoroutine(routine);
+                    Call(mb, 1);
                 }
             }
             CallStarted(snapshot, 2);

@@ -50,14 +50,6 @@ namespace UnityEngine
             {
                 if (value == mParent)
                     return;
-                for (Transform p = value; p != null; p = p.mParent)
-                {
-                    if (p == this)
-                    {
-                        Debug.LogError("Can't make " + name + " a child of itself or of its descendants");
-                        return;
-                    }
-                }
                 Vector3 worldPosition = position;
                 Quaternion worldRotation = rotation;
                 Vector3 worldScale = lossyScale;
