@@ -10,18 +10,6 @@ public class MagicWeaponTests : SceneTest
     const string Weapon = " 2ReleaseMagicWeapon 3PreCastAnimFinished 6PreMoveFinished 10AttackAndHideFinished 14PostMoveFinished 15AllDone";
     const string Avatar = " 1PreCastAnimFinished 4PreMoveFinished 8AttackAndHideFinished 10PostMoveFinished 11AllDone";
 
-    // an avatar on the hero's stage, built as the example builds the hero, its data's ID its name
-    static AvatarAppearance Make(AvatarAppearance hero, string name, MagicWeaponAnimData mw)
-    {
-        AvatarAppearance a = PreviewScene.CreateAvatar(name, hero.transform.parent);
-        AvatarAppearanceData data = PreviewScene.CreateAvatarData();
-        data.ID = name;
-        data.mwAnimData = mw;
-        data.Deserialize();
-        a.Init(data, false, null);
-        return a;
-    }
-
     // job 13: a weapon type (data on the weapon) is released at the skill's sub-object event (0.4s), an avatar type
     // (data on the caster, a "dummy" weapon) starts at once; the mover goes 2 along posOffsetList or to the target (x 3)
     // less moveTargetOffset at 4/s, hides 0.3s into the attack, waits for its end and postCastDelay, comes back (an
@@ -38,7 +26,7 @@ public class MagicWeaponTests : SceneTest
         data.moveTargetOffset = new Vector3(-1f, 0f, 0f);
         data.posOffsetList.Add(new Vector3(2f, 0f, 0f));
         bool weapon = type <= MWAnimType.Weapon_Melee;
-        AvatarAppearance caster = Make(hero, "Caster", weapon ? null : data), mw = Make(hero, weapon ? "Fabao" : "dummy", weapon ? data : null);
+        AvatarAppearance caster = AddAvatar(hero, "Caster", 0f, weapon ? null : data), mw = AddAvatar(hero, weapon ? "Fabao" : "dummy", 0f, weapon ? data : null);
         Transform target = new GameObject("Target").transform, mover = (weapon ? mw : caster).transform;
         target.position = new Vector3(3f, 0f, 0f);
         Renderer body = mover.GetComponentInChildren<SkinnedMeshRenderer>();

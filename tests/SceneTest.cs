@@ -29,6 +29,19 @@ public abstract class SceneTest
         return avatar;
     }
 
+    // another avatar on the hero's stage at x, built and initialised as the preview does the hero, its data's ID its name
+    protected static AvatarAppearance AddAvatar(AvatarAppearance hero, string name, float x, MagicWeaponAnimData mw = null)
+    {
+        AvatarAppearance a = PreviewScene.CreateAvatar(name, hero.transform.parent);
+        a.transform.localPosition = new Vector3(x, 0f, 0f);
+        AvatarAppearanceData data = PreviewScene.CreateAvatarData();
+        data.ID = name;
+        data.mwAnimData = mw;
+        data.Deserialize();
+        a.Init(data, false, null);
+        return a;
+    }
+
     // what the code logs through Debug while act runs
     protected static string CaptureLog(Action act)
     {

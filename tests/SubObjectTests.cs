@@ -9,17 +9,6 @@ using Xunit;
 // called on each Hit. An avatar's top is at (x, 2.2, 0), its body at (x, 1.5, 0.1).
 public class SubObjectTests : SceneTest
 {
-    // a target avatar built as the example builds the hero, at x on the stage
-    static AvatarAppearance Target(AvatarAppearance hero, string name, float x)
-    {
-        AvatarAppearance a = PreviewScene.CreateAvatar(name, hero.transform.parent);
-        a.transform.localPosition = new Vector3(x, 0f, 0f);
-        AvatarAppearanceData data = PreviewScene.CreateAvatarData();
-        data.Deserialize();
-        a.Init(data, false, null);
-        return a;
-    }
-
     // the hero plays the example skill (or so in its arise's place); UpdateAvatar hands out the event of Attack's spawn
     // point (dummy_weapon, at (0.5, 1.8, 0)) at 0.4s
     static RuntimeSubObjInfo Spawn(AvatarAppearance hero, MissileSubObjectInfo so)
@@ -68,7 +57,7 @@ public class SubObjectTests : SceneTest
     public void AriseFromCreationToDie()
     {
         AvatarAppearance hero = StartPreview();
-        AriseSubObjectCtrl c = new AriseSubObjectCtrl(Spawn(hero, null), hero, new[] { Target(hero, "T", 5f) }, Vector3.zero, Vector3.zero);
+        AriseSubObjectCtrl c = new AriseSubObjectCtrl(Spawn(hero, null), hero, new[] { AddAvatar(hero, "T", 5f) }, Vector3.zero, Vector3.zero);
         Assert.Equal("(5.00, 2.20, 0.00)", Find("SubObj_Arise_0").position.ToString());
         Assert.Equal("C C C C HT C", Run(c, 6));
         Assert.Equal("(5.00, 2.20, 0.00)", Find("Fx_Hit(Clone)").position.ToString());
@@ -89,7 +78,7 @@ public class SubObjectTests : SceneTest
         so.eventsAfterHit.entityEffectList.Add(Fx("Fx_Hit", 0.25f));
         so.Deserialize();
         RuntimeSubObjInfo info = new RuntimeSubObjInfo(so, new SubObjSpawnTimePos { launchAfterCreation = 0.5f }, 2f);
-        AvatarAppearance[] ts = { Target(hero, "a", 5f), Target(hero, "b", 7f) };
+        AvatarAppearance[] ts = { AddAvatar(hero, "a", 5f), AddAvatar(hero, "b", 7f) };
         AriseSubObjectCtrl c = new AriseSubObjectCtrl(info, hero, ts, Vector3.zero, Vector3.zero);
         Assert.Equal("C", Run(c, 1));
         Assert.Equal("SubObj_Arise_0", Find("Fx_Aura(Clone)").parent.name);
@@ -115,7 +104,7 @@ public class SubObjectTests : SceneTest
     public void ArisePlacement(AriseSubObjectInfo.AriseSubType type, bool targets, string pos)
     {
         AvatarAppearance hero = StartPreview();
-        AvatarAppearance[] ts = targets ? new[] { Target(hero, "a", 5f), Target(hero, "b", 7f) } : null;
+        AvatarAppearance[] ts = targets ? new[] { AddAvatar(hero, "a", 5f), AddAvatar(hero, "b", 7f) } : null;
         AriseSubObjectInfo so = new AriseSubObjectInfo { subType = type, hitTarget = FxTarget.Body };
         RuntimeSubObjInfo info = new RuntimeSubObjInfo(so, new SubObjSpawnTimePos(), 1f);
         new AriseSubObjectCtrl(info, hero, ts, new Vector3(3f, 0f, 0f), new Vector3(0f, 0f, 1f));
@@ -130,7 +119,7 @@ public class SubObjectTests : SceneTest
         AvatarAppearance hero = StartPreview();
         MissileSubObjectInfo so = new MissileSubObjectInfo();
         so.eventsAfterHit.entityEffectList.Add(Fx("Fx_Hit", 0.5f));
-        TrackSubObjectCtrl c = new TrackSubObjectCtrl(Spawn(hero, so), hero, new List<AvatarAppearance> { Target(hero, "T", 2f) });
+        TrackSubObjectCtrl c = new TrackSubObjectCtrl(Spawn(hero, so), hero, new List<AvatarAppearance> { AddAvatar(hero, "T", 2f) });
         Assert.Equal("C HT C", Run(c, 3));
         Assert.Equal("(2.00, 2.20, 0.00)", Find("Fx_Hit(Clone)").position.ToString());
         Assert.Equal("C C D", Run(c, 3));
@@ -149,7 +138,7 @@ public class SubObjectTests : SceneTest
         so.mainFx.entityEffectList.Add(Fx("Fx_Slash", 10f));
         so.eventsAfterHit.entityEffectList.Add(Fx("Fx_Hit", 0.5f));
         so.Deserialize();
-        List<AvatarAppearance> ts = new List<AvatarAppearance> { Target(hero, "a", dir * 2f), Target(hero, "b", dir * 3.9f), Target(hero, "c", dir * 8f) };
+        List<AvatarAppearance> ts = new List<AvatarAppearance> { AddAvatar(hero, "a", dir * 2f), AddAvatar(hero, "b", dir * 3.9f), AddAvatar(hero, "c", dir * 8f) };
         hero.mirrorEnabled = mirrored;
         RuntimeSubObjInfo info = new RuntimeSubObjInfo(so, new SubObjSpawnTimePos { offsetPos = Vector3.up, launchAfterCreation = 0.5f }, 2f);
         TrackSubObjectCtrl c = new TrackSubObjectCtrl(info, hero, ts);
@@ -172,7 +161,7 @@ public class SubObjectTests : SceneTest
         AvatarAppearance hero = StartPreview();
         MissileSubObjectInfo so = new MissileSubObjectInfo { subType = MissileSubObjectInfo.MissileSubType.Chain };
         so.eventsAfterHit.entityEffectList.Add(Fx("Fx_Hit", 0.5f));
-        ChainSubObjectCtrl c = new ChainSubObjectCtrl(Spawn(hero, so), hero, new[] { Target(hero, "T", 3f) }, Vector3.zero);
+        ChainSubObjectCtrl c = new ChainSubObjectCtrl(Spawn(hero, so), hero, new[] { AddAvatar(hero, "T", 3f) }, Vector3.zero);
         Assert.Equal("C", Run(c, 1));
         Assert.Equal("(1.75, 2.00, 0.00)", Find("SubObj_Missile_0").position.ToString());
         Assert.Equal("HT C", Run(c, 2));
@@ -189,7 +178,7 @@ public class SubObjectTests : SceneTest
         so.eventsAfterHit.entityEffectList.Add(Fx("Fx_Hit", 0.5f));
         so.Deserialize();
         RuntimeSubObjInfo info = new RuntimeSubObjInfo(so, new SubObjSpawnTimePos { offsetPos = new Vector3(0f, 2.2f, 0f) }, 1f);
-        return new ChainSubObjectCtrl(info, hero, new[] { Target(hero, "a", 2f), Target(hero, "b", 4f) }, Vector3.zero);
+        return new ChainSubObjectCtrl(info, hero, new[] { AddAvatar(hero, "a", 2f), AddAvatar(hero, "b", 4f) }, Vector3.zero);
     }
 
     // a 2 long leg's parabola is tan(45) * 2 / 2 high half way; a target is hit delayBeforeHit after the landing on it;
