@@ -310,7 +310,7 @@ public class MagicWeaponAnimator
         if (mHideStartTime > 0f)
         {
             mHideStartTime -= dt;
-            if (mHideStartTime < 0f)
+            if (mHideStartTime <= 0f)
             {
                 SetVisible(false);
                 mHideStartTime = 0f;

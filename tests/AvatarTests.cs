@@ -4,6 +4,7 @@ using ArtSharedDll;
 using UnityEngine;
 using UnityExtension;
 using Xunit;
+using MissileSubType = ArtSharedDll.MissileSubObjectInfo.MissileSubType;
 
 // One test for each of the jobs 1-7 and 15, run from their start in the preview scene.
 public class AvatarTests : SceneTest
@@ -38,7 +39,8 @@ public class AvatarTests : SceneTest
         Assert.True(aura == null);
     }
 
-    // Job 2: the raw clip plays, the slash comes on its hand at 0.2s, the shake at 0.5s, all ends at 1s
+    // Job 2: the raw clip plays, the slash comes on its hand at 0.2s, the shake at 0.5s, all ends at 1s; a clip whose raw
+    // clip is missing gives a state that is finished
     [Fact]
     public void CombinedAnimationPlaysItsClipAndTimeline()
     {
@@ -60,9 +62,11 @@ public class AvatarTests : SceneTest
         EngineHost.RunFrame(0.125f);
         Assert.True(state.IsFinished());
         Assert.True(state.IsAnimationAndEventsFinished());
+        Assert.True(avatar.PlayConbinedAnimation(new CombinedAnimationClip { rawClipName = "run" }, null, float.MaxValue, 2f).IsFinished());
     }
 
-    // Job 3: one event at each spawn point's create time for each sub-object of the skill
+    // Job 3: one event at each spawn point's create time for each sub-object of the skill; the ended clip is finished
+    // with its events only once the last of them has come
     [Fact]
     public void SkillReturnsSubObjectEventsAtTheirCreateTimes()
     {
@@ -73,13 +77,15 @@ public class AvatarTests : SceneTest
         VisualSkillInfo skill = PreviewScene.CreateSkill();
         skill.subObjList.missileSubObjList.Add(new MissileSubObjectInfo { sortId = 1 });
         skill.Deserialize();
-        avatar.PlaySkill(skill);
+        CombinedAnimationState state = avatar.PlaySkill(skill);
+        avatar._avatarAnimation["attack"].time = 1f;
         Assert.Null(avatar.UpdateAvatar(0.25f, true));
         for (int i = 0; i < 2; ++i)
         {
             List<TimeLineEvent> evts = avatar.UpdateAvatar(0.25f, true);
             Assert.Equal(skill.subObjList.SubObjects, evts.Select(e => ((RuntimeSubObjInfo)e).subObjInfo));
             Assert.All(evts, e => Assert.Same(spawns[i], ((RuntimeSubObjInfo)e).subObjTimePos));
+            Assert.Equal(i == 1, state.IsAnimationAndEventsFinished());
         }
         Assert.Null(avatar.UpdateAvatar(0.25f, true));
     }
@@ -152,7 +158,7 @@ public class AvatarTests : SceneTest
         Assert.True(body.enabled && shadow.enabled);
     }
 
-    // Job 7: bone names, hit parts, attach nodes (a swapped bone's follows its twin once mirrored), direction, shadow
+    // Job 7: bone names, hit parts, attach nodes (a swapped bone's follows its twin while mirrored, then goes back), direction, shadow
     [Fact]
     public void BonesAttachNodesDirectionAndShadow()
     {
@@ -183,6 +189,10 @@ public class AvatarTests : SceneTest
         Assert.Same(node, avatar.GetAttachNodeUnderBone("Bip01 L Hand"));
         EngineHost.RunFrame(0f);
         Near(right.position, node.position);
+        avatar.mirrorEnabled = false;
+        avatar.GetAttachNodeUnderBone("Bip01 L Hand");
+        EngineHost.RunFrame(0f);
+        Near(left.position, node.position);
     }
 
     // Job 15: deserialized event and sub-object orders, exported resources, Obj2Path, hit target mappings
@@ -216,6 +226,8 @@ public class AvatarTests : SceneTest
         Assert.Equal(new[] { "Fx_Hit", "Fx_Trail" }, res);
 
         Assert.Equal(SubObjTargetCountType.MultipleTargetBy1SubObj, new AriseSubObjectInfo { subType = AriseSubObjectInfo.AriseSubType.AoE }.TargetCountType());
+        Assert.Equal(new[] { SubObjTargetCountType.SingleTarget, SubObjTargetCountType.MultipleTargetBy1SubObj, SubObjTargetCountType.MultipleTargetByMultipleSubObj, SubObjTargetCountType.MultipleTargetBy1SubObj },
+            new[] { MissileSubType.OneOnOne, MissileSubType.AttackFrontRectangle, MissileSubType.N_ON_N, MissileSubType.Chain }.Select(t => new MissileSubObjectInfo { subType = t }.TargetCountType()));
         Assert.Equal(FxTarget.Foot, new AriseSubObjectInfo { hitTarget = FxTarget.Foot }.ConvertHitFxPosTypeToHitTarget());
     }
 }

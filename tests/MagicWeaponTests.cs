@@ -12,17 +12,17 @@ public class MagicWeaponTests : SceneTest
 
     // job 13: a weapon type (data on the weapon) is released at the skill's sub-object event (0.4s), an avatar type
     // (data on the caster, a "dummy" weapon) starts at once; the mover goes 2 along posOffsetList or to the target (x 3)
-    // less moveTargetOffset at 4/s, hides 0.3s into the attack, waits for its end and postCastDelay, comes back (an
-    // avatar at once) and shows
+    // less moveTargetOffset at 4/s, hides 0.3s (or just one frame) into the attack, waits for its end and
+    // postCastDelay, comes back (an avatar at once) and shows
     [Theory]
-    [InlineData(MWAnimType.Weapon_Ranged, Weapon)]
-    [InlineData(MWAnimType.Weapon_Melee, Weapon)]
-    [InlineData(MWAnimType.Avatar_Ranged, Avatar)]
-    [InlineData(MWAnimType.Avatar_Melee, Avatar)]
-    public void RetcodesInOrder(MWAnimType type, string expected)
+    [InlineData(MWAnimType.Weapon_Ranged, 0.3f, Weapon)]
+    [InlineData(MWAnimType.Weapon_Melee, 0.25f, Weapon)]
+    [InlineData(MWAnimType.Avatar_Ranged, 0.3f, Avatar)]
+    [InlineData(MWAnimType.Avatar_Melee, 0.25f, Avatar)]
+    public void RetcodesInOrder(MWAnimType type, float hideTime, string expected)
     {
         AvatarAppearance hero = StartPreview();
-        MagicWeaponAnimData data = new MagicWeaponAnimData { animType = type, preMoveSpeed = 4f, postMoveSpeed = 4f, postCastDelay = 0.25f, hideTime = 0.3f };
+        MagicWeaponAnimData data = new MagicWeaponAnimData { animType = type, preMoveSpeed = 4f, postMoveSpeed = 4f, postCastDelay = 0.25f, hideTime = hideTime };
         data.moveTargetOffset = new Vector3(-1f, 0f, 0f);
         data.posOffsetList.Add(new Vector3(2f, 0f, 0f));
         bool weapon = type <= MWAnimType.Weapon_Melee;

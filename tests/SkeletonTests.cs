@@ -10,17 +10,19 @@ public class SkeletonTests : SceneTest
 {
     static readonly Quaternion Q = Quaternion.Euler(30f, 40f, 50f);
 
-    // the hero's root, left and right hand: the root moved to (1, 1, 2), the left hand turned by Q
+    // the hero's root, hands, thighs, spine and head: the root moved to (1, 1, 2), the left ones, spine and head turned by Q
     static Transform[] Pose(AvatarAppearance hero)
     {
-        Transform[] bones = new[] { "Bip01", "Bip01 L Hand", "Bip01 R Hand" }.Select(n => hero.transform.FindInChildren(n)).ToArray();
+        Transform[] bones = new[] { "Bip01", "Bip01 L Hand", "Bip01 R Hand", "Bip01 L Thigh", "Bip01 R Thigh", "Bip01 Spine", "Bip01 Head" }.Select(n => hero.transform.FindInChildren(n)).ToArray();
         bones[0].localPosition = new Vector3(1f, 1f, 2f);
-        bones[1].localRotation = Q;
+        foreach (int i in new[] { 1, 3, 5, 6 })
+            bones[i].localRotation = Q;
         return bones;
     }
 
     // job 8: off (as Init leaves it), no change; with mirrorEnabled the next frame mirrors once (MirrorZ): the first
-    // swapped pair trades mirrored positions, each side gets the other's mirrored rotation, the root is turned round y
+    // swapped pair trades mirrored positions, each side of every pair gets the other's mirrored rotation, the other
+    // central bones get their own mirrored, the root is turned round y
     [Fact]
     public void MirrorsBonesWhileEnabled()
     {
@@ -36,8 +38,8 @@ public class SkeletonTests : SceneTest
         Assert.Equal(Quaternion.Euler(0f, 180f, 0f), b[0].localRotation);
         Assert.Equal(new Vector3(0.5f, 0.3f, 0f), b[1].localPosition);
         Assert.Equal(new Vector3(-0.5f, 0.3f, 0f), b[2].localPosition);
-        Assert.Equal(Quaternion.identity, b[1].localRotation);
-        Assert.Equal(new Quaternion(-Q.x, -Q.y, Q.z, Q.w), b[2].localRotation);
+        Quaternion m = new Quaternion(-Q.x, -Q.y, Q.z, Q.w);
+        Assert.Equal(new[] { Quaternion.identity, m, Quaternion.identity, m, m, m }, b.Skip(1).Select(t => t.localRotation));
     }
 
     // MirrorX and MirrorY flip that axis of the positions and keep that axis' part of the rotations; no root turn

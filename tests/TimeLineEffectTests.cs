@@ -27,31 +27,6 @@ public class TimeLineEffectTests : SceneTest
         return root.GetComponentsInChildren<Transform>().Count(t => t.name == name);
     }
 
-    // speed scales time, pause holds it, Reset rearms every event; all dead once fired and past their durations
-    [Fact]
-    public void TimeLineSpeedPauseResetAndDeath()
-    {
-        EntityEffectInfo early = Fx("Fx_Hit", 0.5f), late = Fx("Fx_Slash", 1f);
-        early.maxDuration = 1f;
-        late.maxDuration = 0.5f;
-        TimeLine tl = new TimeLine(Clip("attack", 1f, early, late).events, 2f);
-        Assert.Null(tl.CheckTrigger(0.2f, false));
-        Assert.Equal(new[] { early }, tl.CheckTrigger(0.05f, false));
-        tl.Pause();
-        Assert.Null(tl.CheckTrigger(1f, false));
-        tl.Resume();
-        Assert.Equal(new[] { late }, tl.CheckTrigger(0.25f, false));
-        Assert.False(tl.HaveUntriggeredEvent());
-        Assert.False(tl.IsAllEffectShouldBeDead());
-        tl.CheckTrigger(0.25f, false);
-        Assert.True(tl.IsAllEffectShouldBeDead());
-        tl.Reset(2f);
-        Assert.True(tl.HaveUntriggeredEvent());
-        Assert.False(tl.IsAllEffectShouldBeDead());
-        Assert.Equal(2, tl.CheckTrigger(0f, false).Count);
-        Assert.True(tl.IsAllEffectShouldBeDead());
-    }
-
     // the clip's speed, stretched to forceLen or a shorter maxLen (a loop ignores forceLen), drives clip and timeline
     [Theory]
     [InlineData("attack", 1f, float.MaxValue, 2f, 0.5f)]

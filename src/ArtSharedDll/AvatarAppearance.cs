@@ -212,7 +212,7 @@ namespace ArtSharedDll
                 }
                 else LogWrapper.LogWarning(string.Format("raw clip {0} is not found in {1}", ca.rawClipName, _appData.AvatarPrefab));
 
-                mCombinedAnimState = new CombinedAnimationState(this, astate, ca, visualSkill, maxLen, astate.wrapMode != WrapMode.Loop ? forceLen : -1);
+                mCombinedAnimState = new CombinedAnimationState(this, astate, ca, visualSkill, maxLen, astate != null && astate.wrapMode != WrapMode.Loop ? forceLen : -1);
                 return mCombinedAnimState;
             }
         }

@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityExtension;
 
 namespace ArtSharedDll
 {
@@ -18,6 +19,12 @@ namespace ArtSharedDll
             if (mTarget == null) return;
             transform.position = mTarget.position;
             transform.rotation = mTarget.rotation;
+        }
+
+        // 关闭镜像后回到自身骨骼原点
+        private void OnDisable()
+        {
+            transform.ClearLocal();
         }
     }
 }

@@ -50,7 +50,7 @@ namespace UnityEngine
 
     public static class EngineHost
     {
-        private static readonly string[] sMessageNames = { "Awake", "Start", "Update", "LateUpdate" };
+        private static readonly string[] sMessageNames = { "Awake", "Start", "Update", "LateUpdate", "OnDisable" };
         private static readonly Dictionary<Type, MethodInfo[]> sMessages = new Dictionary<Type, MethodInfo[]>();
         private static readonly List<GameObject> sRoots = new List<GameObject>();
         internal static readonly List<Coroutine> sCoroutines = new List<Coroutine>();
@@ -161,7 +161,7 @@ namespace UnityEngine
         }
 
         // Messages may be private or declared in a base class; their exceptions reach the caller.
-        private static object Call(MonoBehaviour mb, int message)
+        internal static object Call(MonoBehaviour mb, int message)
         {
             MethodInfo[] methods;
             if (!sMessages.TryGetValue(mb.GetType(), out methods))

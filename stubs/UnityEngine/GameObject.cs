@@ -139,7 +139,20 @@ namespace UnityEngine
 
     public class Behaviour : Component
     {
-        public bool enabled { get; set; } = true;
+        private bool mEnabled = true;
+
+        // Switched off on an active object, a behaviour that has had Awake gets OnDisable.
+        public bool enabled
+        {
+            get => mEnabled;
+            set
+            {
+                bool disabling = mEnabled && !value;
+                mEnabled = value;
+                if (disabling && this is MonoBehaviour mb && mb.mAwoken && gameObject.activeInHierarchy)
+                    EngineHost.Call(mb, 4);
+            }
+        }
 
         internal override void CopyEngineState(Component source) => enabled = ((Behaviour)source).enabled;
     }
