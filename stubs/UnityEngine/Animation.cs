@@ -8,9 +8,7 @@ namespace UnityEngine
     {
         Default = 0,
         Once = 1,
-        Clamp = 1,
         Loop = 2,
-        PingPong = 4,
         ClampForever = 8,
     }
 
@@ -32,7 +30,7 @@ namespace UnityEngine
             wrapMode = clip.wrapMode;
         }
 
-        public string name { get; private set; }
+        internal string name { get; private set; }
         public float time { get; set; }
         public float speed { get; set; } = 1f;
         public float length => mClip.length;
@@ -66,17 +64,10 @@ namespace UnityEngine
         }
 
         // Restarts the named state at time 0 and stops the others.
-        public bool Play(string animation)
+        public void Play(string animation)
         {
-            AnimationState state = this[animation];
-            if (state == null)
-            {
-                Debug.LogWarning("The animation state " + animation + " could not be played because it couldn't be found!");
-                return false;
-            }
             Stop();
-            state.mPlaying = true;
-            return true;
+            this[animation].mPlaying = true;
         }
 
         // Stopping rewinds, as in Unity.

@@ -36,7 +36,7 @@ namespace UnityEngine
         public string tag { get; set; } = "Untagged";
         public bool activeSelf => mActiveSelf;
 
-        public bool activeInHierarchy => mActiveSelf && (transform.mParent == null || transform.mParent.gameObject.activeInHierarchy);
+        internal bool activeInHierarchy => mActiveSelf && (transform.mParent == null || transform.mParent.gameObject.activeInHierarchy);
 
         // Live in the scene: not destroyed and not part of an asset.
         internal bool InScene => !mDestroyed && (transform.mParent == null ? !mIsAsset : transform.mParent.gameObject.InScene);
@@ -65,7 +65,7 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() => mComponents.OfType<T>().FirstOrDefault();
-        public T GetComponentInChildren<T>() => GetComponentsInChildren<T>(false).FirstOrDefault();
+        internal T GetComponentInChildren<T>() => GetComponentsInChildren<T>(false).FirstOrDefault();
 
         // Itself first, then its children in order, depth first.
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
@@ -114,7 +114,7 @@ namespace UnityEngine
         public Transform transform => mGameObject.transform;
 
         public override string name { get => mGameObject.name; set => mGameObject.name = value; }
-        public string tag { get => mGameObject.tag; set => mGameObject.tag = value; }
+        internal string tag => mGameObject.tag;
 
         public T GetComponent<T>() => mGameObject.GetComponent<T>();
         public T GetComponentInChildren<T>() => mGameObject.GetComponentInChildren<T>();
@@ -127,11 +127,6 @@ namespace UnityEngine
 
         internal override void DestroyNow()
         {
-            if (this is Transform)
-            {
-                Debug.LogError("Can't destroy the Transform component of " + name);
-                return;
-            }
             mGameObject.mComponents.Remove(this);
             mDestroyed = true;
         }
@@ -165,11 +160,6 @@ namespace UnityEngine
         // Runs the routine at once up to its first yield; frames resume it.
         public Coroutine StartCoroutine(IEnumerator routine)
         {
-            if (!gameObject.activeInHierarchy)
-            {
-                Debug.LogError("Coroutine couldn't be started because the game object '" + name + "' is inactive!");
-                return null;
-            }
             var co = new Coroutine(this, routine);
             EngineHost.sCoroutines.Add(co);
             co.Step();

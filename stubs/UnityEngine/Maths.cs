@@ -24,7 +24,7 @@ namespace UnityEngine
         public float sqrMagnitude => x * x + y * y + z * z;
         public float magnitude => MathF.Sqrt(sqrMagnitude);
 
-        public Vector3 normalized
+        internal Vector3 normalized
         {
             get
             {
@@ -93,16 +93,15 @@ namespace UnityEngine
         public static Quaternion Euler(Vector3 euler) => Euler(euler.x, euler.y, euler.z);
 
         // The conjugate: the inverse of a unit quaternion.
-        public static Quaternion Inverse(Quaternion q) => new Quaternion(-q.x, -q.y, -q.z, q.w);
-        public static Quaternion LookRotation(Vector3 forward) => LookRotation(forward, Vector3.up);
+        internal static Quaternion Inverse(Quaternion q) => new Quaternion(-q.x, -q.y, -q.z, q.w);
 
-        // The rotation whose +Z is forward and whose +Y leans towards upwards (any up if they're parallel).
-        public static Quaternion LookRotation(Vector3 forward, Vector3 upwards)
+        // The rotation whose +Z is forward and whose +Y leans towards up (any up if they're parallel).
+        internal static Quaternion LookRotation(Vector3 forward)
         {
             Vector3 f = forward.normalized;
             if (f == Vector3.zero)
                 return identity;
-            Vector3 r = Vector3.Cross(upwards, f);
+            Vector3 r = Vector3.Cross(Vector3.up, f);
             if (r.sqrMagnitude < 1e-12f)
                 r = Vector3.Cross(Mathf.Abs(f.z) < 0.9f ? new Vector3(0f, 0f, -1f) : Vector3.up, f);
             r.Normalize();
@@ -165,10 +164,10 @@ namespace UnityEngine
     {
         public Rect(float x, float y, float width, float height) => (this.x, this.y, this.width, this.height) = (x, y, width, height);
 
-        public float x { get; set; }
-        public float y { get; set; }
-        public float width { get; set; }
-        public float height { get; set; }
+        public float x { get; }
+        public float y { get; }
+        public float width { get; }
+        public float height { get; }
         public float xMax => x + width;
         public float yMax => y + height;
     }
@@ -187,8 +186,8 @@ namespace UnityEngine
     {
         public float r, g, b, a;
 
-        public Color(float r, float g, float b, float a) => (this.r, this.g, this.b, this.a) = (r, g, b, a);
+        internal Color(float r, float g, float b, float a) => (this.r, this.g, this.b, this.a) = (r, g, b, a);
 
-        public static Color white => new Color(1f, 1f, 1f, 1f);
+        internal static Color white => new Color(1f, 1f, 1f, 1f);
     }
 }

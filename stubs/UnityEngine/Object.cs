@@ -28,7 +28,7 @@ namespace UnityEngine
         public static Object Instantiate(Object original)
         {
             if (original == null)
-                throw new ArgumentException("The Object you want to instantiate is null.");
+                throw new ArgumentException("Instantiate was given no object to copy");
             GameObject source = original as GameObject;
             if (source == null && original is Component component)
                 source = component.gameObject;
@@ -151,7 +151,6 @@ namespace UnityEngine
 
         public static bool operator !=(Object a, Object b) => !(a == b);
 
-        public static implicit operator bool(Object obj) => !ReferenceEquals(obj, null) && !obj.mDestroyed;
         public override bool Equals(object other) => other is Object o ? this == o : other == null && mDestroyed;
         public override int GetHashCode() => RuntimeHelpers.GetHashCode(this);
     }

@@ -8,11 +8,7 @@ namespace UnityEngine
         public bool enabled { get; set; } = true;
 
         // Each renderer its own instance, made on first access.
-        public Material material
-        {
-            get => mMaterial != null ? mMaterial : (mMaterial = new Material());
-            set => mMaterial = value;
-        }
+        public Material material => mMaterial != null ? mMaterial : (mMaterial = new Material());
 
         internal override void CopyEngineState(Component source)
         {
