@@ -95,7 +95,7 @@ namespace UnityEngine
         // The conjugate: the inverse of a unit quaternion.
         internal static Quaternion Inverse(Quaternion q) => new Quaternion(-q.x, -q.y, -q.z, q.w);
 
-        // The rotation whose +Z is forward and whose +Y leans towards up (any up if they're parallel).
+        // The rotation whose +Z is forward and whose +Y leans towards up (towards -Z if they're parallel).
         internal static Quaternion LookRotation(Vector3 forward)
         {
             Vector3 f = forward.normalized;
@@ -103,7 +103,7 @@ namespace UnityEngine
                 return identity;
             Vector3 r = Vector3.Cross(Vector3.up, f);
             if (r.sqrMagnitude < 1e-12f)
-                r = Vector3.Cross(Mathf.Abs(f.z) < 0.9f ? new Vector3(0f, 0f, -1f) : Vector3.up, f);
+                r = Vector3.Cross(new Vector3(0f, 0f, -1f), f);
             r.Normalize();
             Vector3 u = Vector3.Cross(f, r);
             var m = new System.Numerics.Matrix4x4(r.x, r.y, r.z, 0f, u.x, u.y, u.z, 0f, f.x, f.y, f.z, 0f, 0f, 0f, 0f, 1f);
