@@ -160,8 +160,9 @@ public class MagicWeaponAnimator
     {
         if (mwAnimData.adjustMoveLenByMoveAnimLen)
         {
+            CalcCurStepMovementData(false);
             mPreSpeed = mPreMoveLen * mPreSpeed * mwAnimData.preMoveSpeed / moveState.AnimLength;
-            mPostSpeed = mPostMoveLen * mPostSpeed * mwAnimData.preMoveSpeed / moveState.AnimLength;
+            mPostSpeed = mPostMoveLen * mPostSpeed * mwAnimData.postMoveSpeed / moveState.AnimLength;
         }
         CalcCurStepMovementData(true);
         if (magicWeapon)

@@ -72,7 +72,8 @@ public class TimeLineEffectTests : SceneTest
         Assert.True(state.IsAnimationAndEventsFinished());
     }
 
-    // pause holds clip, timeline, animation and avatar effects; resume goes on; stop ends the clip and its effects
+    // pause holds clip, timeline, animation and avatar effects; resume goes on; stop ends the clip and its effects;
+    // with nothing playing, pause and resume still hold the avatar effects and let them go on
     [Fact]
     public void PauseResumeAndStopAnimation()
     {
@@ -99,6 +100,12 @@ public class TimeLineEffectTests : SceneTest
         Assert.False(camera.isPlaying || avatar._avatarAnimation.isPlaying);
         Assert.True(state.IsFinished());
         Assert.True(aura != null);
+        avatar.PauseAvatar();
+        EngineHost.RunFrame(1f);
+        Assert.True(aura != null);
+        avatar.ResumeAvatar();
+        EngineHost.RunFrame(0.75f);
+        Assert.True(aura == null);
     }
 
     // on its bone with local offsets, else on the fallback parent; in the world at the bone's offset point;

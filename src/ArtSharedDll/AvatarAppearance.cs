@@ -273,7 +273,7 @@ namespace ArtSharedDll
 
         public void PauseAvatar()
         {
-            mCombinedAnimState.Pause();
+            if (mCombinedAnimState != null) mCombinedAnimState.Pause();
             mAnimEffectsController.Pause();
             mAvatarEffectsContrller.Pause();
 
@@ -282,7 +282,7 @@ namespace ArtSharedDll
 
         public void ResumeAvatar()
         {
-            mCombinedAnimState.Resume();
+            if (mCombinedAnimState != null) mCombinedAnimState.Resume();
             mAnimEffectsController.Resume();
             mAvatarEffectsContrller.Resume();
 
@@ -384,7 +384,7 @@ namespace ArtSharedDll
                 else
                 {
                     // not in a mirrored appearance
-                    Destroy(go);
+                    DestroyImmediate(go);
                 }
             }
             return retV;

@@ -178,7 +178,7 @@ namespace UnityExtension
         public static bool Contains(this Rect r1, Rect r2)
         {
             return r1.x <= r2.x && r2.x + r2.width <= r1.x + r1.width
-                && r2.y < r1.y && r2.y - r2.height >= r1.y - r1.height;
+                && r2.y <= r1.y && r2.y - r2.height >= r1.y - r1.height;
         }
 
         /// <summary>

@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine: the Object base (null-like once destroyed, Destroy, Instantiate)
-// and ScriptableObject; written for this project, not Unity's code.
+// Stand-in for the Unity engine: the Object base (null-like once destroyed, Destroy and DestroyImmediate,
+// Instantiate) and ScriptableObject; written for this project, not Unity's code.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -20,6 +20,8 @@ namespace UnityEngine
             if (obj != null)
                 obj.DestroyNow();
         }
+
+        public static void DestroyImmediate(Object obj) => Destroy(obj);
 
         internal virtual void DestroyNow() => mDestroyed = true;
 
