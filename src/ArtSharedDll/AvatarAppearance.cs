@@ -357,7 +357,7 @@ namespace ArtSharedDll
             {
                 if (bone.GetChild(i).name == sIntermediateNodeName)
                 {
-                    retV = bone.GetChild(i) as Transform;
+                    retV = bone.GetChild(i);
                     retV.GetComponent<EntityEffectOnSwapBoneIntermediateNode>().enabled = needMirror;
                     break;
                 }

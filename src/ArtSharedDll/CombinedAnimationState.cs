@@ -50,7 +50,7 @@ namespace ArtSharedDll
             if(mSpeed <= 0)
                 LogWrapper.LogError(string.Format("{0} combined animation speed is <= 0", c.animName));
 
-            // @5: 获取进入这个动作时当前绑定的特效列表
+            // 获取进入这个动作时当前绑定的特效列表
             mEffectTimeLine = new TimeLine(c.events, mSpeed);
             if (visualSkill != null) // always be null on client for now
             {

@@ -120,7 +120,7 @@ namespace ArtSharedDll
             //第一阶段，播放放大
             if (timeAccumulate < mInfo.firstTime)
             {
-                scaleAccumulate += dt * ((1 / mInfo.firstTime)) * mInfo.scaleRatio;
+                scaleAccumulate += dt * (1 / mInfo.firstTime) * mInfo.scaleRatio;
                 mParent.localScale = curScale + new Vector3(scaleAccumulate, scaleAccumulate, scaleAccumulate);
 
             }
@@ -133,7 +133,7 @@ namespace ArtSharedDll
             //播放第三阶段  放大效果要逐渐消失
             if (timeAccumulate >= (mInfo.firstTime + mInfo.secondTime) && timeAccumulate < (mInfo.firstTime + mInfo.secondTime + mInfo.thirdTime))
             {
-                scaleAccumulate += dt * ((1 / mInfo.thirdTime)) * (curScale.x - originScale.x);
+                scaleAccumulate += dt * (1 / mInfo.thirdTime) * (curScale.x - originScale.x);
                 mParent.localScale = curScale - new Vector3(scaleAccumulate, scaleAccumulate, scaleAccumulate);
 
             }
