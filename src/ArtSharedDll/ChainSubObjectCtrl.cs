@@ -239,8 +239,8 @@ namespace ArtSharedDll
 
             if (maxHeight > 0f)
             {
-                float verticalVel = time - 0.5f * duration;
-                float h = maxHeight - 0.5f * verticalAcc * verticalVel * verticalVel;
+                float timeFromApex = time - 0.5f * duration;
+                float h = maxHeight - 0.5f * verticalAcc * timeFromApex * timeFromApex;
                 pos.y = pos.y + h;
             }
             return pos;
@@ -321,8 +321,6 @@ namespace ArtSharedDll
                             hittedTargets = new List<AvatarAppearance>() { mTargetAvatarList[i] };
                             ures = UpdateResult.Hit;
                         }
-                        else
-                            break;
                         break;
                     case HitTargetData.State.Hited:
                         TimeLine tlHit = data.timelineHit;
